@@ -104,9 +104,14 @@ namespace BingDownloader
                 throw new ApplicationException("Internet Access is not available or your computer is behind a firewall!");
             }
 
-            // The response stream stays open, because GDI+ needs the source stream for the
-            // lifetime of a Bitmap built from it.
-            return new Bitmap(response.GetResponseStream());
+            // GDI+ needs the source stream for the lifetime of a Bitmap built from it, so the image
+            // is copied to memory and the response is closed, which frees its connection.
+            MemoryStream imageStream = new MemoryStream();
+            using (Stream responseStream = response.GetResponseStream())
+            {
+                responseStream.CopyTo(imageStream);
+            }
+            return new Bitmap(imageStream);
         }
         /// <summary>
         /// Stops the downloading of files thread
