@@ -141,9 +141,20 @@ namespace BingDownloader
             // get these synchronously
             foreach (BingObject bo in bingObjects)
             {
-                // Pages are parsed one after another on this thread. Nothing here catches
-                // exceptions, and an unhandled exception on a thread ends the process.
-                bo.GetBingImageFileAndHotHits();
+                // Pages are parsed one after another on this thread. A market whose page can't be
+                // had or read is skipped, so an exception here does not end the process.
+                try
+                {
+                    bo.GetBingImageFileAndHotHits();
+                }
+                catch (Exception)
+                {
+                    if (stopRequested)
+                    {
+                        return;
+                    }
+                    continue;
+                }
                 if (stopRequested)
                 {
                     return;
@@ -158,7 +169,15 @@ namespace BingDownloader
         private static void GetBingImage(object objParameter)
         {
             BingObject bo = objParameter as BingObject;
-            bo.DownloadImage();
+            try
+            {
+                bo.DownloadImage();
+            }
+            catch (Exception)
+            {
+                // An image that can't be had or read is not reported.
+                return;
+            }
             if (stopRequested)
             {
                 return;

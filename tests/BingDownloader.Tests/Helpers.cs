@@ -34,23 +34,25 @@ namespace BingDownloader.Tests
         }
 
         /// <summary>
-        /// Answers one request on localhost, which the proxy passes by, with the status and body.
+        /// Answers one request on localhost, which the proxy passes by, or one sent to it as a
+        /// proxy, with the status and body, after calling answering when it is given.
         /// </summary>
-        internal static string Serve(int status, string body)
+        internal static string Serve(int status, string body, Action answering = null)
         {
-            string url = "http://localhost:" + FreePort() + "/";
+            int port = FreePort();
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(url);
+            listener.Prefixes.Add("http://*:" + port + "/");
             listener.Start();
             listener.BeginGetContext(result =>
             {
                 HttpListenerResponse response = listener.EndGetContext(result).Response;
+                answering?.Invoke();
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
                 response.StatusCode = status;
                 response.OutputStream.Write(bytes, 0, bytes.Length);
                 response.Close();
             }, null);
-            return url;
+            return "http://localhost:" + port + "/";
         }
 
         internal static int FreePort()

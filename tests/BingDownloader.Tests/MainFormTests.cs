@@ -18,12 +18,19 @@ namespace BingDownloader.Tests
         {
             internal readonly MainForm Form;
 
+            /// <summary>
+            /// The first market's page fails, on a proxy that hands the next requests back to the
+            /// stand-in, and the other six images still arrive.
+            /// </summary>
             public Window()
             {
                 Stand.Start();
+                string stand = Environment.GetEnvironmentVariable("http_proxy");
+                Environment.SetEnvironmentVariable("http_proxy",
+                    Stand.Serve(503, "", () => Environment.SetEnvironmentVariable("http_proxy", stand)));
                 Form = new MainForm();
                 Form.Show();
-                Stand.Pump(() => Form.Text.EndsWith("7 of 7 images"));
+                Stand.Pump(() => Form.Text.EndsWith("6 of 7 images"));
             }
 
             public void Dispose()
@@ -47,7 +54,8 @@ namespace BingDownloader.Tests
         [Fact]
         public void Job1_StartListsTheMarketsAndCountsEveryImage()
         {
-            Assert.Equal("Bing Downloader - 7 of 7 images", form.Text);
+            Assert.Equal("Bing Downloader - 6 of 7 images", form.Text);
+            Assert.Null(BingHelper.GetBingObject(0).Image);
             Assert.Equal(Enumerable.Range(0, 7).Select(i => BingHelper.GetBingObject(i).CountryName),
                 Find<ComboBox>("comboBoxCountry").Items.Cast<string>());
         }
@@ -106,7 +114,7 @@ namespace BingDownloader.Tests
             BingHelper.ObjectFound = bo => Interlocked.Increment(ref found);
 
             BingHelper.BeginGettingBingImages();
-            Stand.Pump(() => BingHelper.GetBingObject(0).GetHotLinkDescription(5) != null);
+            Stand.Pump(() => BingHelper.GetBingObject(0).GetHotLinkDescription(1) != null);
             Thread.Sleep(1000);
 
             Assert.Equal(0, found);
