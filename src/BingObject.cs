@@ -83,12 +83,16 @@ namespace BingDownloader
         /// </summary>
         public void GetBingImageFileAndHotHits()
         {
-            // The image URL and name are read outside the try. A missing marker there can give a
-            // wrong substring or throw to the caller.
+            // The image URL and name are read outside the try. A missing image marker throws to the
+            // caller, and a missing name marker can give a wrong substring or throw.
             string bingData = BingHelper.RetrieveWebPageAsString(_downloadURL);
 
             string imageStartText = "g_img={url:'";
             int start = bingData.IndexOf(imageStartText);
+            if (start < 0)
+            {
+                throw new ApplicationException("No image was found on " + _downloadURL);
+            }
             start += imageStartText.Length;
             int end = bingData.IndexOf('\'', start);
             string imageURL = bingData.Substring(start, end - start);

@@ -38,13 +38,15 @@ namespace BingDownloader
 
         /// <summary>
         /// components owns timer1, so the timer is disposed here. The two SoundPlayers are not in
-        /// the container.
+        /// the container, so they are disposed on their own.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             if (disposing && components != null)
             {
                 components.Dispose();
+                _fadein.Dispose();
+                _fadeout.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -3,6 +3,7 @@ using System.Net;
 using System.IO;
 using System.Xml;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace BingDownloader
 {
@@ -56,7 +57,7 @@ namespace BingDownloader
             // Other entities such as "&lt;" end up as literal text.
             result = result.Replace("&amp;", "&");
             result = result.Replace("&", "&amp;");
-            result = result.Replace("\\s+", " ");
+            result = Regex.Replace(result, "\\s+", " ");
 
             XmlDocument doc = new XmlDocument();
             // No external resources the document refers to are fetched.
