@@ -190,11 +190,11 @@ namespace BingDownloader
         }
 
         /// <summary>
-        /// p is zero-based, in constructor order. An out-of-range value throws.
+        /// index is zero-based, in constructor order. An out-of-range value throws.
         /// </summary>
-        public static BingObject GetBingObject(int p)
+        public static BingObject GetBingObject(int index)
         {
-            return bingObjects[p];
+            return bingObjects[index];
         }
 
         public delegate void BingObjectFoundDelegate(BingObject bo);
