@@ -122,7 +122,7 @@ namespace BingDownloader
                     // Drops the first 7 characters and the last one, so a 20-character part yields
                     // characters 7 to 18. The first ",1:" is then removed, joining the two fields,
                     // and single quotes are stripped. Without ",1:" Remove throws.
-                    string sub = part.Substring(7, part.Length - 7 - 2 + 1);
+                    string sub = part.Substring(7, part.Length - 8);
                     int commaLocation = sub.IndexOf(",1:");
                     sub = sub.Remove(commaLocation, 3);
                     sub = sub.Replace("'", "");

@@ -22,7 +22,7 @@ namespace BingDownloader
         static VersionHelper()
         {
             assemblyName = Assembly.GetExecutingAssembly().GetName().Name;
-            currentVersion = new Version(Assembly.GetExecutingAssembly().GetName().Version.ToString());
+            currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
         }
         /// <summary>
         /// Returns true if the latest version of this assemble (program) is available
@@ -69,10 +69,10 @@ namespace BingDownloader
             {
                 // NAME is compared case-sensitively with the assembly's simple name, and the last
                 // matching PRODUCT wins.
-                if( node.Attributes["NAME"].Value.ToString() == assemblyName)
+                if( node.Attributes["NAME"].Value == assemblyName)
                 {
-                    latestVersion = new Version(node.Attributes["VERSION"].Value.ToString());
-                    downloadUri = new Uri(node.Attributes["DOWNLOADURL"].Value.ToString());
+                    latestVersion = new Version(node.Attributes["VERSION"].Value);
+                    downloadUri = new Uri(node.Attributes["DOWNLOADURL"].Value);
                 }
             }
             // With no match, latestVersion stays null or keeps an earlier call's value. A null
