@@ -79,13 +79,13 @@ namespace BingDownloader.Tests
     }
 
     /// <summary>
-    /// Runs a class's tests in the order of their names.
+    /// Runs a class's tests in the order they are declared, which is the order of their metadata tokens.
     /// </summary>
-    public class ByName : ITestCaseOrderer
+    public class InDeclarationOrder : ITestCaseOrderer
     {
         public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
         {
-            return testCases.OrderBy(testCase => testCase.TestMethod.Method.Name);
+            return testCases.OrderBy(testCase => ((IReflectionMethodInfo)testCase.TestMethod.Method).MethodInfo.MetadataToken);
         }
     }
 }

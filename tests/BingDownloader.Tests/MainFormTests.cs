@@ -8,10 +8,11 @@ namespace BingDownloader.Tests
 {
     /// <summary>
     /// Drives the main window against the stand-in. The window is opened once, because a process
-    /// gets its images only once, and the tests run in name order, so that Job7 closes it last.
+    /// gets its images only once, and the tests run in the order they are declared, so that the
+    /// last one closes it.
     /// </summary>
     [Collection("WinForms")]
-    [TestCaseOrderer("BingDownloader.Tests.ByName", "BingDownloader.Tests")]
+    [TestCaseOrderer("BingDownloader.Tests.InDeclarationOrder", "BingDownloader.Tests")]
     public class MainFormTests : IClassFixture<MainFormTests.Window>
     {
         public class Window : IDisposable
@@ -52,7 +53,7 @@ namespace BingDownloader.Tests
         }
 
         [Fact]
-        public void Job1_StartListsTheMarketsAndCountsEveryImage()
+        public void StartListsTheMarketsAndCountsEveryImage()
         {
             Assert.Equal("Bing Downloader - 6 of 7 images", form.Text);
             Assert.Null(BingHelper.GetBingObject(0).Image);
@@ -61,7 +62,7 @@ namespace BingDownloader.Tests
         }
 
         [Fact]
-        public void Job2_PickingAMarketShowsItsImageTitleAndTopics()
+        public void PickingAMarketShowsItsImageTitleAndTopics()
         {
             Find<ComboBox>("comboBoxCountry").SelectedIndex = 2;
 
@@ -75,7 +76,7 @@ namespace BingDownloader.Tests
         }
 
         [Fact]
-        public void Job3_ATopicLinksToItsUrlOnTheMarketsSite()
+        public void ATopicLinksToItsUrlOnTheMarketsSite()
         {
             Find<ComboBox>("comboBoxCountry").SelectedIndex = 1;
 
@@ -84,7 +85,7 @@ namespace BingDownloader.Tests
         }
 
         [Fact]
-        public void Job4_ViewShowsTheImageFadedInAndItsCloseButtonClosesIt()
+        public void ViewShowsTheImageFadedInAndItsCloseButtonClosesIt()
         {
             Find<ComboBox>("comboBoxCountry").SelectedIndex = 3;
             ImageForm shown = null;
@@ -107,7 +108,7 @@ namespace BingDownloader.Tests
         }
 
         [Fact]
-        public void Job7_ClosingTheWindowStopsGettingImages()
+        public void ClosingTheWindowStopsGettingImages()
         {
             form.Close();
             int found = 0;

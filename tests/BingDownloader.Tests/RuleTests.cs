@@ -59,7 +59,7 @@ namespace BingDownloader.Tests
     public class VersionHelperTests
     {
         [Fact]
-        public void Job6_ANewerVersionIsFoundWithItsDownloadUri()
+        public void ANewerVersionIsFoundWithItsDownloadUri()
         {
             string url = Stand.Serve(200, "<PRODUCTS><PRODUCT NAME=\"BingDownloader\" VERSION=\"1.2.0.0\" DOWNLOADURL=\"http://localhost/get?name=BingDownloader&version=1.2\" /></PRODUCTS>");
 
